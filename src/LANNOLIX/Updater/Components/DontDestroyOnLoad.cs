@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace LANNOLIX.Updater.Components
+{
+    public class DontDestroyOnLoad : MonoBehaviour
+    {
+        private void Awake()
+        {
+            DontDestroyOnLoad(gameObject);
+        }
+    }
+}
