@@ -111,6 +111,7 @@ namespace UnityEngine
             foreach (GameObject gameObject in objects)
             {
                 gameObject.destroyed = true;
+                gameObject.components.ForEach(component => component.destroyed = true);
             }
             objects.Clear();
             routines.Clear();
