@@ -13,23 +13,6 @@ namespace Updater.Tests
 {
     public class StartupTests : EngineTest
     {
-        /// <summary>Registers both scenes as the start does, loads Boot and gives its asset the settings.</summary>
-        protected Func<GameObject> LoadBoot(string manifestUrl, string installPath, string supportUrl = null)
-        {
-            Environment.SetEnvironmentVariable("INSIGHTS_URI", Url("events"));
-            Environment.SetEnvironmentVariable("INSIGHTS_KEY", "test-key");
-            GameObject main = null;
-            GameObject boot = null;
-            SceneManager.RegisterScene("Boot", () => boot = Scenes.Boot());
-            SceneManager.RegisterScene("Main", () => main = Scenes.Main());
-            SceneManager.LoadScene("Boot");
-            ConfigurationData config = Get<ScriptableConfigurationData>(boot.GetComponent<Boot>(), "pcConfigurationStandalone").ConfigData;
-            config.ManifestUrl = manifestUrl;
-            config.InstallPath = installPath;
-            config.SupportUrl = supportUrl;
-            return () => main;
-        }
-
         [Fact]
         public void BootReportsStartupLoadsLanguageCreatesUpdaterAndOpensMain()
         {
