@@ -141,7 +141,7 @@ public class EnhancedScrollBar : Scrollbar
 
     private IEnumerator AnimateSlidingArea(bool isOpening, float duration)
     {
-        float startSizeMinX = slidingArea.sizeDelta.x;
+        float startSizeMinX = slidingArea.anchorMin.x;
         float endSizeMinX = isOpening ? 0.0f : idleSize;
 
         // Frame-based: with a 0.05 s duration at 60 fps this takes about three steps.

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using Launcher;
 using LANNOLIX.Localization;
-using LANNOLIX.Updater.Configuration;
 using LANNOLIX.Updater.NewRelic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Updater.Tests
