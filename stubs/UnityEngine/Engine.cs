@@ -92,13 +92,12 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite() { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit };
+            return new Sprite() { rect = rect, pixelsPerUnit = pixelsPerUnit };
         }
     }
 

@@ -18,7 +18,7 @@ namespace UnityEngine.Networking
 
         public DownloadHandler downloadHandler { get; private set; }
         public ulong downloadedBytes => (ulong)Interlocked.Read(ref received);
-        public long responseCode { get; private set; }
+        private long responseCode;
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
         public string error { get; private set; }

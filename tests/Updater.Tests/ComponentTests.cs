@@ -138,6 +138,17 @@ namespace Updater.Tests
         }
 
         [Fact]
+        public void MainSceneShowsTheAppVersionAndTheLanguagesLogo()
+        {
+            GameObject canvas = MainScene();
+            StepFrames(1);
+
+            Assert.Equal(Application.version, Find<TMP_Text>(canvas, "AppVersion").text);
+            Sprite logo = Find<Image>(canvas, "Logo").sprite;
+            Assert.Equal((64f, 32f), (logo.rect.width, logo.rect.height));
+        }
+
+        [Fact]
         public void MarketingArtFadesInAndCycles()
         {
             GameObject canvas = MainScene();

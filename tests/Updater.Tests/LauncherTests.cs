@@ -82,7 +82,7 @@ namespace Updater.Tests
         public void FailedUpdateShowsTheErrorAndOffersRetrySupportAndPlay()
         {
             Func<GameObject> main = LoadBoot("http://127.0.0.1:1/manifest.json", Root, "https://support.example/help");
-            Assert.True(StepUntil(() => main() != null && Find(main(), "ErrorPopup").activeSelf));
+            Assert.True(StepUntil(() => main() != null && Find(main(), "ErrorPopup").activeSelf && PostedEvents.Length == 2));
             StringWriter log = Capture();
 
             Assert.Equal("Something went wrong", Find<TMP_Text>(main(), "Title").text);
@@ -101,14 +101,14 @@ namespace Updater.Tests
             retry.onClick.Invoke();
             Assert.False(Find(main(), "ErrorPopup").activeSelf);
             Assert.True(StepUntil(() => Find(main(), "ErrorPopup").activeSelf && PostedEvents.Length == 4));
-            Assert.Equal(new[] { "PatcherRetry", "PatcherFailure" }, EventTypes.Skip(2));
+            // Posts sent in the same few frames may arrive in either order.
+            Assert.Equal(new[] { "PatcherFailure", "PatcherRetry" }, EventTypes.Skip(2).Order());
 
             Find<Button>(main(), "Support").onClick.Invoke();
             Find<Button>(main(), "Play").onClick.Invoke();
             Assert.True(StepUntil(() => PostedEvents.Length == 6));
-            Assert.Equal("PatcherSupport", EventTypes[4]);
+            Assert.Equal(new[] { "PatcherException", "PatcherSupport" }, EventTypes.Skip(4).Order());
             Assert.Contains("OpenURL: https://support.example/help", log.ToString());
-            Assert.Equal("PatcherException", EventTypes[5]);
             Assert.False(Player.HasQuit);
         }
     }

@@ -16,6 +16,7 @@ namespace Updater.Tests
             Func<GameObject> main = LoadBoot(Url("manifest.json"), Root);
 
             Assert.True(StepUntil(() => main() != null));
+            Assert.Equal((713, 525), (Screen.width, Screen.height));
 
             UpdateServer.UpdateServer.ReceivedPost startup = Server.Posts.Single();
             Assert.Equal("[{\"eventType\":\"PatcherStartup\"}]", startup.Body);
