@@ -55,9 +55,10 @@ namespace Updater.Tests
         {
             string game = Path.Combine(Root, "game");
             StringBuilder output = new StringBuilder();
-            using Process launcher = Launch(output, "--manifestUrl", Url("manifest.json"), "--installPath", game, "--ignorePath", "logs", "--launchAppAt", Path.Combine(game, "game.sh"), "--launchAppWithArgs", "hello");
+            using Process launcher = Launch(output, "--manifestUrl", Url("manifest.json"), "--installPath", game, "--ignorePath", "logs", "--launchAppAt", Path.Combine(game, "game.sh"), "--launchAppWithArgs", "hello", "--locale", "fr");
 
-            Assert.True(WaitFor(output, "[Status] Ready to play!"), output.ToString());
+            Assert.True(WaitFor(output, "[Status] Prêt à jouer !"), output.ToString());
+            Assert.True(WaitFor(output, "[Header] Nouveau"), output.ToString());
             launcher.StandardInput.WriteLine("Play");
 
             Assert.True(launcher.WaitForExit(60000));
