@@ -59,6 +59,7 @@ namespace Updater.Tests
 
             Assert.True(WaitFor(output, "[Status] Prêt à jouer !"), output.ToString());
             Assert.True(WaitFor(output, "[Header] Nouveau"), output.ToString());
+            Assert.True(WaitFor(output, "Setting image for language: fr via resource: 'Images/logo'"), output.ToString());
             launcher.StandardInput.WriteLine("Play");
 
             Assert.True(launcher.WaitForExit(60000));
