@@ -156,7 +156,7 @@ namespace LANNOLIX.Updater.Tasks
         {
             relativeFilePaths = new List<string>();
 
-            if (string.IsNullOrEmpty(directory))
+            if (string.IsNullOrEmpty(directory) || !Directory.Exists(directory))
             {
                 Debug.LogWarning("Missing source directory.");
 
