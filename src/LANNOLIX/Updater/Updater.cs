@@ -58,7 +58,7 @@ namespace LANNOLIX.Updater
         /// <summary>
         /// Any status other than Idle counts as busy.
         /// </summary>
-        public bool IsBusy { get { return CurrentStatus != 0; } }
+        public bool IsBusy { get { return CurrentStatus != Status.Idle; } }
         public float Progress { get; private set; }
         public ConfigurationData ConfigurationData { get; private set; }
 
@@ -100,7 +100,6 @@ namespace LANNOLIX.Updater
 
             ConfigurationData = configurationData;
             CurrentStatus = Status.Idle;
-            string workingDir = Directory.GetCurrentDirectory();
             // Deleted by Cleanup both on initialisation and after a successful update.
             this.tempFolderPath = Path.Combine(Application.temporaryCachePath, "TEMP_" + Application.productName);
             taskQueue = new Queue< Tuple< IUpdaterTask, TaskMetaData> >();

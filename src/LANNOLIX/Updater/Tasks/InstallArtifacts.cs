@@ -130,7 +130,7 @@ namespace LANNOLIX.Updater.Tasks
                 }
 
                 numCopied++;
-                Progress = (float)numCopied / (float)relativeSourceFilePaths.Count;
+                Progress = (float)numCopied / relativeSourceFilePaths.Count;
                 if (numCopied < relativeSourceFilePaths.Count && (numCopied % 10) == 0)
                 {
                     yield return null;

@@ -25,7 +25,7 @@ namespace LANNOLIX.Updater.Components.ReleaseNotes
 
 		public void AddLineItem(string lineItemText)
 		{
-			var lineItem = Instantiate(lineItemPrefab, transform) as LineItem;
+			var lineItem = Instantiate(lineItemPrefab, transform);
 			lineItem.SetText(lineItemText);
 			lineItems.Add(lineItem);
 		}

@@ -99,7 +99,7 @@ namespace LANNOLIX.Updater.Components.ReleaseNotes
 			{
 				foreach (var releaseNote in releaseNotes.Notes)
 				{
-					var notesSection = Instantiate(notesSectionPrefab, contentTransform) as NotesSection;
+					var notesSection = Instantiate(notesSectionPrefab, contentTransform);
 					if (notesSection == null)
 					{
 						Debug.LogError("Failed to instantiate notes section. Aborting.");
@@ -117,7 +117,7 @@ namespace LANNOLIX.Updater.Components.ReleaseNotes
 
 			if (!string.IsNullOrEmpty(releaseNotes.SupportInfo))
 			{
-				var supportInfo = supportInfoPrefab != null ? Instantiate(supportInfoPrefab, contentTransform) as LineItem : null;
+				var supportInfo = supportInfoPrefab != null ? Instantiate(supportInfoPrefab, contentTransform) : null;
 				if (supportInfo != null)
 				{
 					supportInfo.SetText(releaseNotes.SupportInfo);
