@@ -25,14 +25,14 @@ public class EnhancedScrollBar : Scrollbar
     /// Set when the bar is selected, so that the next pointer release shrinks it even while the
     /// pointer is still over it.
     /// </summary>
-    private bool suppressRelease = false;
-    private Coroutine isTransitioning;
+    private bool shrinkOnRelease = false;
+    private Coroutine transitionCoroutine;
 
     protected override void Start()
     {
         base.Start();
 
-        if (NullCheckPass())
+        if (IsReferenceMissing())
         {
             return;
         }
@@ -43,77 +43,77 @@ public class EnhancedScrollBar : Scrollbar
     /// <summary>
     /// Returns true when a reference is missing; every caller then returns early.
     /// </summary>
-    private bool NullCheckPass()
+    private bool IsReferenceMissing()
     {
-        bool pass = false;
+        bool isMissing = false;
 
         if (raycastTarget == null)
         {
             Debug.LogErrorFormat("The raycast target for {0} is unassigned", name);
-            pass = true;
+            isMissing = true;
         }
 
         if (slidingArea == null)
         {
             Debug.LogErrorFormat("The rect transform sliding area for {0} is unassigned", name);
-            pass = true;
+            isMissing = true;
         }
 
-        return pass;
+        return isMissing;
     }
 
     public override void OnPointerEnter(PointerEventData eventData)
     {
         base.OnPointerEnter(eventData);
 
-        if (NullCheckPass())
+        if (IsReferenceMissing())
         {
             return;
         }
 
         // Any running animation is stopped before a new one starts, so two coroutines never drive
         // the same anchor.
-        if (isTransitioning != null)
+        if (transitionCoroutine != null)
         {
-            StopCoroutine(isTransitioning);
+            StopCoroutine(transitionCoroutine);
         }
 
-        isTransitioning = StartCoroutine(AnimateSlidingArea(true, 0.5f));
+        transitionCoroutine = StartCoroutine(AnimateSlidingArea(true, 0.5f));
     }
 
     public override void OnSelect(BaseEventData eventData)
     {
         base.OnSelect(eventData);
 
-        if (NullCheckPass())
+        if (IsReferenceMissing())
         {
             return;
         }
 
-        suppressRelease = true;
+        shrinkOnRelease = true;
     }
 
     public override void OnPointerExit(PointerEventData eventData)
     {
         base.OnPointerExit(eventData);
 
-        if (NullCheckPass())
+        if (IsReferenceMissing())
         {
             return;
         }
 
-        suppressRelease = false;
+        shrinkOnRelease = false;
 
-        if (isTransitioning != null)
+        if (transitionCoroutine != null)
         {
-            StopCoroutine(isTransitioning);
+            StopCoroutine(transitionCoroutine);
         }
 
         // While dragging, the bar stays open after the pointer leaves. The release handler then
         // closes it.
         if (!eventData.dragging)
         {
-            isTransitioning = StartCoroutine(AnimateSlidingArea(false, 0.05f));
+            transitionCoroutine = StartCoroutine(AnimateSlidingArea(false, 0.05f));
         }
     }
 
@@ -121,21 +121,21 @@ public class EnhancedScrollBar : Scrollbar
     {
         base.OnPointerUp(eventData);
 
-        if (NullCheckPass())
+        if (IsReferenceMissing())
         {
             return;
         }
 
         // Shrinks when the release happened after a select, or when the pointer ended up off the
         // raycast target.
-        if (suppressRelease || eventData.pointerEnter != raycastTarget.gameObject)
+        if (shrinkOnRelease || eventData.pointerEnter != raycastTarget.gameObject)
         {
-            if (isTransitioning != null)
+            if (transitionCoroutine != null)
             {
-                StopCoroutine(isTransitioning);
+                StopCoroutine(transitionCoroutine);
             }
 
-            isTransitioning = StartCoroutine(AnimateSlidingArea(false, 0.05f));
+            transitionCoroutine = StartCoroutine(AnimateSlidingArea(false, 0.05f));
         }
     }
 
@@ -154,6 +154,6 @@ public class EnhancedScrollBar : Scrollbar
         // Snaps to the exact end value, because the loop stops short of t = duration.
         slidingArea.SetAnchorMinX(endSizeMinX);
         // Cleared so the handlers can tell that no animation is running.
-        isTransitioning = null;
+        transitionCoroutine = null;
     }
 }

@@ -135,12 +135,11 @@ namespace LANNOLIX.Updater.Components.ReleaseNotes
 			if (notesPanelAnimationCoroutine != null)
 				return;
 
-			// Passing the current open flag means an open panel runs the "isOpening" branch, which
-			// hides the notes; the naming is inverted relative to what the user sees.
+			// An open panel is closed and a closed one is opened.
 			notesPanelAnimationCoroutine = StartCoroutine(AnimateNotesPanel(isReleasePanelOpen));
 		}
 
-		private IEnumerator AnimateNotesPanel(bool isOpening)
+		private IEnumerator AnimateNotesPanel(bool isClosing)
 		{
 			// ---------------- LEFT COVER ----------------
 			//Sprite transform
@@ -164,28 +163,28 @@ namespace LANNOLIX.Updater.Components.ReleaseNotes
 
 			// ---------------- ANIMATION ENDS ---------------
 			//Content shifts
-			var endX = isOpening ? 0.0f : 1.0f;
+			var endX = isClosing ? 0.0f : 1.0f;
 
 			//Content alpha
-			var endAlpha = isOpening ? 0.0f : 1.0f;
+			var endAlpha = isClosing ? 0.0f : 1.0f;
 
 			//Back icon
-			var endBackIconA = isOpening ? 0.0f : 1.0f;
-			var endBackIconX = isOpening ? 0.0f : releaseIconPosOffset;
+			var endBackIconA = isClosing ? 0.0f : 1.0f;
+			var endBackIconX = isClosing ? 0.0f : releaseIconPosOffset;
 
 			//Forward icon
-			var endForwardIconA = isOpening ? 1.0f : 0.0f;
-			var endForwardIconX = isOpening ? -releaseIconPosOffset : 0.0f;
+			var endForwardIconA = isClosing ? 1.0f : 0.0f;
+			var endForwardIconX = isClosing ? -releaseIconPosOffset : 0.0f;
 
 			//Text position
-			var endTextX = isOpening ? -releaseTextPosOffset : releaseTextPosOffset;
+			var endTextX = isClosing ? -releaseTextPosOffset : releaseTextPosOffset;
 
 			var smoothT = 0.0f;
 			// Any running fade is stopped so two coroutines never write the canvas alpha at the
 			// same time.
 			if (notesCanvasAnimationCoroutine != null)
 				StopCoroutine(notesCanvasAnimationCoroutine);
-			if (isOpening)
+			if (isClosing)
 			{
 				notesCanvasAnimationCoroutine = StartCoroutine(AnimateNotesCanvas(notesCanvasFadeOutDuration));
 				// Input is blocked as soon as hiding starts, but enabled only after the cover has
@@ -221,7 +220,7 @@ namespace LANNOLIX.Updater.Components.ReleaseNotes
 				yield return null;
 			}
 
-			if (!isOpening)
+			if (!isClosing)
 			{
 				// Scrolls the notes back to the top each time they are revealed.
 				contentRectTransform.SetAnchoredPosY(0.0f);
